@@ -1,0 +1,54 @@
+using LorneDor;
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Data;
+
+namespace MelsaNex
+{
+    /// <summary>
+    /// Turns a printer or extruder's filament flag into display text. Only the first extruder of a
+    /// printer is read; a plain bool overrides both.
+    /// </summary>
+    class FilamentPresentToTextConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // The names look swapped but the mapping is right: false yields "Not Present", true
+            // yields "Present".
+            var tn_False = "Present";
+            var tn_True = "Not Present";
+            bool active = false;
+            Printer printer = value as Printer;
+            Extruder toolhead = value as Extruder;
+
+            if (printer != null && printer.toolheads.extruder.Count > 0)
+            {
+                toolhead = printer.toolheads.extruder.First();
+            }
+
+            if (toolhead != null)
+            {
+                active = toolhead.filament_presence;
+            }
+
+            if (value is bool)
+            {
+                active = (bool)value;
+            }
+
+            // Null or unrecognised input leaves active false, so it shows "Not Present".
+            if (!active)
+            {
+                return tn_True;
+            }
+
+            return tn_False;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
