@@ -105,7 +105,7 @@ namespace LorneDor.JsonRpc
 			}
 			catch (Exception ex)
 			{
-				_notifier.Debug("got invalid json", null);
+				_notifier.Debug("got invalid json");
 				_notifier.Error("Error processing JSON", ex);
 				return;
 			}
@@ -156,21 +156,21 @@ namespace LorneDor.JsonRpc
 		{
 			_notifier.Debug ("Waiting for json-rpc message with id {0}", messageId);
 
+			AutoResetEvent trigger = new AutoResetEvent(false);
+			string message = "";
+
+			// The handler is never removed, so each call leaves a subscription that stays for
+			// the client's lifetime.
+			ReceivedJsonMessageEvent += (o, a) => {
+				if (a.MessageId == messageId) {
+					message = a.Message;
+					trigger.Set();
+				}
+			};
+
 			// Blocks a pool thread until a message with this id arrives; there is no timeout, so
 			// an id that never comes waits forever.
 			return await Task.Factory.StartNew<string> (() => {
-				AutoResetEvent trigger = new AutoResetEvent(false);
-				string message = "";
-
-				// The handler is never removed, so each call leaves a subscription that stays for
-				// the client's lifetime.
-				ReceivedJsonMessageEvent += (o, a) => {
-					if (a.MessageId == messageId) {
-						message = a.Message;
-						trigger.Set();
-					}
-				};
-
 				trigger.WaitOne();
 
 				_notifier.Debug ("got for json-rpc message with id {0}", messageId);

@@ -3,6 +3,13 @@ using System.Threading.Tasks;
 
 namespace LorneDor
 {
+    public delegate void PrinterUpdatedEventHandler(object sender, Printer printer);
+    public delegate void JobUpdatedEventHandler(object sender, JobUpdate job);
+    public delegate void PortAttachedEventHandler(object sender, Port port);
+    public delegate void PortDetachedEventHandler(object sender, Port port);
+    public delegate void PrinterErrorEventHandler(object sender, Error error);
+    public delegate void CameraFrameReceivedEventHandler(object sender, CameraFrame frame);
+
     /// <summary>
     /// Contract for a printer backend: request methods return the service's reply, and
     /// notifications arrive through the events below.

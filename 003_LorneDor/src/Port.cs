@@ -1,0 +1,7 @@
+namespace LorneDor
+{
+    public class Port
+    {
+        public string name { get; set; }
+    }
+}

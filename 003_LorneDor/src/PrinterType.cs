@@ -1,0 +1,10 @@
+namespace LorneDor
+{
+    public enum PrinterType
+    {
+        PrinterUnknown,
+        PrinterReplicatorDesktop,
+        PrinterReplicatorMini,
+        PrinterReplicatorZ18
+    }
+}

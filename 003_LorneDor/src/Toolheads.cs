@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace LorneDor
+{
+    public class Toolheads
+    {
+        public List<Extruder> extruder { get; set; }
+    }
+}
