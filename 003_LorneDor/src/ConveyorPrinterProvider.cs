@@ -273,8 +273,7 @@ namespace LorneDor
 
         public async Task<string> ErrorAckAsync(string machineName, string errorId, string id = null)
         {
-            // No id is generated here, so a null id is passed through to the message and to
-            // SendJsonAsync.
+            id = id ?? GetNewMessageId();
             var command = "error_acknowledged";
 
             var dict = new Dictionary<string, object> {
@@ -347,10 +346,12 @@ namespace LorneDor
         public async Task<string> SetThingiverseCredentialsAsync(string machineName, string thingiverseUsername, string thingiverseToken, string id = null)
         {
             id = id ?? GetNewMessageId();
-            var command = "sync_account_to_bot";
+            var command = "set_thingiverse_credentials";
 
             var dict = new Dictionary<string, object> {
-                { "machine_name", machineName }
+                { "machine_name", machineName },
+                { "thingiverse_username", thingiverseUsername },
+                { "thingiverse_token", thingiverseToken }
             };
 
             var message = new JsonRpcMsg(command, dict, id);
@@ -369,9 +370,9 @@ namespace LorneDor
 
         public async Task<string> AuthenticateBotAsync(string machineName, string clientSecret, string birdwingCode, string id = null)
         {
-            // Unlike the other requests this sends without awaiting and then waits for the reply
-            // by id; a null argument throws NullReferenceException at ToString before anything is
-            // sent.
+            // Unlike the other requests this sends without awaiting, waiting for the reply by id
+            // from before the send so that a quick reply is not missed; a null argument throws
+            // NullReferenceException at ToString before anything is sent.
             id = id ?? GetNewMessageId();
 
             var command = "authenticate_connection";
@@ -384,10 +385,12 @@ namespace LorneDor
 
             var message = new JsonRpcMsg ( command, dict, id );
 
+            Task<string> response = _client.WaitForResponse ( id );
+
             // The true argument is passed to SendJson; its meaning is defined by IClient.
             _client.SendJson ( message.ToString (), true );
 
-            return await _client.WaitForResponse ( id );
+            return await response;
 
         }
 
@@ -495,11 +498,11 @@ namespace LorneDor
         {
             id = id ?? GetNewMessageId();
 
-            var command = "get_profiles";
+            var command = "get_profile";
 
             var dict = new Dictionary<string, object> {
                 { "driver_name", driverName },
-                { "profile_name ", profileName }
+                { "profile_name", profileName }
             };
 
             var message = new JsonRpcMsg ( command, dict, id );
