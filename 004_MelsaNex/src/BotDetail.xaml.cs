@@ -28,6 +28,8 @@ namespace MelsaNex
         }
 
         private void BtnDismissPrinterError_OnClick(object sender, RoutedEventArgs e){
+            var context = (PrinterViewModel) DataContext;
+            context.DismissSelectedPrinterError();
         }
 
         /// <summary>

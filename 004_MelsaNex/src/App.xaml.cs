@@ -1,0 +1,6 @@
+using System.Windows;
+
+namespace MelsaNex {
+    public partial class App : Application {
+    }
+}

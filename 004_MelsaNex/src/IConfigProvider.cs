@@ -1,0 +1,6 @@
+namespace MelsaNex {
+	public interface IConfigProvider {
+		string FirmwareManifestUrl { get; }
+		string FirmwareBaseUrl { get; }
+	}
+}

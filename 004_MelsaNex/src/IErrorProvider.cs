@@ -1,0 +1,8 @@
+using System.Threading.Tasks;
+
+namespace MelsaNex {
+	public interface IErrorProvider {
+		Task Load();
+		string GetMachineErrorText(int errorId);
+	}
+}
