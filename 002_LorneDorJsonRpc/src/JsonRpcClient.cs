@@ -23,6 +23,8 @@ namespace LorneDor.JsonRpc
 		protected bool _authenticate = false;
 		protected string _token = null;
 		protected int _numBraces = 0;
+		protected bool _inString = false;
+		protected bool _escaped = false;
 		private object Lock = new object();
 
 		public event SentJsonMessageEventHandler SentJsonMessageEvent = delegate { };
@@ -55,7 +57,7 @@ namespace LorneDor.JsonRpc
 		/// <summary>
 		/// Counts opening and closing braces and brackets across calls, so a message split over
 		/// several receives is held in _message until its braces balance. Braces inside string
-		/// values are counted too.
+		/// values are not counted.
 		/// </summary>
 		private void DigestJson(string Json)
 		{
@@ -63,6 +65,16 @@ namespace LorneDor.JsonRpc
 			{
 				foreach(char currentChar in Json)
 				{
+					// Inside a string only an unescaped quote matters: it ends the string.
+					if(_inString)
+					{
+						_inString = _escaped || currentChar != '"';
+						_escaped = !_escaped && currentChar == '\\';
+						_message.Append(currentChar);
+						continue;
+					}
+					_inString = _numBraces > 0 && currentChar == '"';
+
 					// Look for the end of a curly brace, if we see it decrement the numBraces
 					if(currentChar == '{' || currentChar == '[')
 					{
@@ -140,7 +152,8 @@ namespace LorneDor.JsonRpc
 			if (obj.TryGetValue("method", out method))
 			{
 				string notification = obj["method"].ToString();
-				string jsonparams = obj["params"].ToString();
+				// A notification without params is delivered with an empty message.
+				string jsonparams = obj["params"]?.ToString() ?? "";
 				// For notifications the method name is used as the MessageId, so a waiter keyed on
 				// a method name receives its params.
 				ReceivedJsonMessageEvent (this, new ReceivedJsonMessageEventArgs { Message = jsonparams.ToString(), MessageId = notification });
@@ -159,19 +172,20 @@ namespace LorneDor.JsonRpc
 			AutoResetEvent trigger = new AutoResetEvent(false);
 			string message = "";
 
-			// The handler is never removed, so each call leaves a subscription that stays for
-			// the client's lifetime.
-			ReceivedJsonMessageEvent += (o, a) => {
+			// The handler is removed once its message has arrived.
+			ReceivedJsonMessageEventHandler handler = (o, a) => {
 				if (a.MessageId == messageId) {
 					message = a.Message;
 					trigger.Set();
 				}
 			};
+			ReceivedJsonMessageEvent += handler;
 
 			// Blocks a pool thread until a message with this id arrives; there is no timeout, so
 			// an id that never comes waits forever.
 			return await Task.Factory.StartNew<string> (() => {
 				trigger.WaitOne();
+				ReceivedJsonMessageEvent -= handler;
 
 				_notifier.Debug ("got for json-rpc message with id {0}", messageId);
 
@@ -195,9 +209,8 @@ namespace LorneDor.JsonRpc
 		{
             if (messageId == null)
             {
-                // Default ids come from the current time as text, so two commands sent within the
-                // same displayed second share an id.
-                messageId = DateTime.Now.ToString();
+                // Default ids are new GUIDs, so no two commands share one.
+                messageId = Guid.NewGuid().ToString();
             }
             _notifier.Debug("Waiting for json-rpc message with id {0}", messageId);
             Task<string> response = WaitForResponse(messageId);
@@ -226,7 +239,7 @@ namespace LorneDor.JsonRpc
 		}
         public async Task<string> SendCommand(string command, string id = null)
         {
-            id = id ?? DateTime.Now.ToString();
+            id = id ?? Guid.NewGuid().ToString();
             // Commands are always sent with an empty params object.
             JsonRpcMsg message = new JsonRpcMsg(command, new Dictionary<string, object>(), id);
             if (!await SendJson(message.ToString()))

@@ -89,56 +89,62 @@ namespace LorneDor.JsonRpc
 
             //it waits for any messages, and processes them
             if (stream == null) return false;
+            // Set before the task starts, so a loop that ends quickly leaves it false.
+            _connected = true;
             //start the task listener
             var t = Task.Factory.StartNew(() =>
             {
-                //process the messages until we stop
-                while (_processMessages)
+                // The finally closes the connection also when a read or write throws, so the
+                // next send connects again.
+                try
                 {
-                    // Keeps looping after raising this, so the message can repeat on every pass
-                    // until Disconnect is called.
-                    if (!client.Connected)
+                    //process the messages until we stop
+                    while (_processMessages)
                     {
-                        //error out!
-                        ReceivedMessageEvent(this, "disconnected from bot!");
-                    }
+                        // The loop ends here, and the connection is closed.
+                        if (!client.Connected)
+                        {
+                            //error out!
+                            ReceivedMessageEvent(this, "disconnected from bot!");
+                            break;
+                        }
 
-                    //see if we have a message to send
-                    string command;
-                    // At most one queued command is sent per pass, alternating with one read.
-                    if (_actions.TryDequeue(out command))
-                    {
-                        //we do! send it
-                        byte[] commandBytes = Encoding.ASCII.GetBytes(command);
-                        stream.Write(commandBytes, 0, commandBytes.Length);
-                        SentMessageEvent(this, command);
-                    }
+                        //see if we have a message to send
+                        string command;
+                        // At most one queued command is sent per pass, alternating with one read.
+                        if (_actions.TryDequeue(out command))
+                        {
+                            //we do! send it
+                            byte[] commandBytes = Encoding.UTF8.GetBytes(command);
+                            stream.Write(commandBytes, 0, commandBytes.Length);
+                            SentMessageEvent(this, command);
+                        }
 
 
-                    // The loop polls without waiting, so it spins while idle.
-                    if (stream.DataAvailable)
-                    {
-                        //buffer size = 4096
-                        byte[] data = new byte[4096];
-                        // One read can hold part of a message or several messages; callers receive
-                        // the raw text chunk.
-                        int totalBytes = stream.Read(data, 0, data.Length);
+                        // The loop polls without waiting, so it spins while idle.
+                        if (stream.DataAvailable)
+                        {
+                            //buffer size = 4096
+                            byte[] data = new byte[4096];
+                            // One read can hold part of a message or several messages; callers receive
+                            // the raw text chunk.
+                            int totalBytes = stream.Read(data, 0, data.Length);
 
-                        // ASCII turns bytes above 127 into '?', so non-ASCII text does not survive
-                        // in either direction.
-                        string result = Encoding.ASCII.GetString(data, 0, totalBytes);
-                        //invoke the network result
-                        ReceivedMessageEvent(this, result);
+                            // Text is UTF-8 in both directions.
+                            string result = Encoding.UTF8.GetString(data, 0, totalBytes);
+                            //invoke the network result
+                            ReceivedMessageEvent(this, result);
+                        }
                     }
                 }
-                //done sending/receiving, close the client
-                stream.Close();
-                client.Close();
-                _connected = false;
+                finally
+                {
+                    //done sending/receiving, close the client
+                    stream.Close();
+                    client.Close();
+                    _connected = false;
+                }
             });
-            // Set after the task starts, so a loop that ends quickly can have its false
-            // overwritten by this true.
-            _connected = true;
             return Connected;
         }
     }

@@ -31,14 +31,11 @@ namespace LorneDor
         public event CameraFrameReceivedEventHandler CameraFrameReceivedEvent = delegate { };
 
         /// <summary>
-        /// The id is the current UTC time to the millisecond, e.g. "2024-01-05 13:02:07.123"; two
-        /// calls within the same millisecond get the same id.
+        /// The id is a new GUID, so no two requests share one.
         /// </summary>
         private string GetNewMessageId()
         {
-            // InvariantCulture keeps the format fixed regardless of the machine's regional
-            // settings.
-            return DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+            return Guid.NewGuid().ToString();
         }
 
         /// <summary>
@@ -119,7 +116,7 @@ namespace LorneDor
 
         public async Task<string> HelloAsync(string userName, string id = null)
         {
-            // When the caller gives no id a timestamp id is generated, and the same id is passed
+            // When the caller gives no id a new id is generated, and the same id is passed
             // to SendJsonAsync to match the reply.
             id = id ?? GetNewMessageId();
             var command = "hello";
@@ -228,7 +225,8 @@ namespace LorneDor
                 var printersResponse = await _client.SendCommandAsync("getprinters", id);
 
                 var printersOut = printersResponse as string;
-                printers = JsonConvert.DeserializeObject<List<Printer>>(printersOut, _jsonSettings);
+                // An empty or "null" reply gives no list, and then the empty one stays.
+                printers = JsonConvert.DeserializeObject<List<Printer>>(printersOut, _jsonSettings) ?? printers;
             }
             catch (ServiceUnavailableException e)
             {

@@ -107,6 +107,7 @@ namespace MelsaNex {
 				result.CacheOption = BitmapCacheOption.OnLoad;
 				result.EndInit();
 			}
+			outputBitmap.Dispose();
 
 			return result;
 		}

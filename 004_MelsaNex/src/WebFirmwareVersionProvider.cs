@@ -17,7 +17,7 @@ namespace MelsaNex {
 	    private static List<FirmwareVersion> _firmwareVersions;
 
 		public WebFirmwareVersionProvider(INotifier notifier = null, IConfigProvider config = null){
-			_notifier = notifier;
+			_notifier = notifier ?? NotifierFactory.GetProvider();
 			_config = config;
 		}
 
@@ -29,11 +29,12 @@ namespace MelsaNex {
 			}
 
 			try{
-				var client = new HttpClient();
-				var response = await client.GetAsync(_config.FirmwareManifestUrl);
-				response.EnsureSuccessStatusCode();
-				var responseString = await response.Content.ReadAsStringAsync();
-				_firmwareVersions = JsonConvert.DeserializeObject<List<FirmwareVersion>>(responseString);
+				using (var client = new HttpClient())
+				using (var response = await client.GetAsync(_config.FirmwareManifestUrl)){
+					response.EnsureSuccessStatusCode();
+					var responseString = await response.Content.ReadAsStringAsync();
+					_firmwareVersions = JsonConvert.DeserializeObject<List<FirmwareVersion>>(responseString);
+				}
 			}
 			catch (Exception ex){
 				_notifier.Notify(this, "Error getting newest firmware versions");

@@ -77,7 +77,7 @@ namespace ConveyorService
             using (client)
             {
                 NetworkStream stream = client.GetStream();
-                var reader = new JsonTextReader(new StreamReader(stream, Encoding.ASCII))
+                var reader = new JsonTextReader(new NetworkReader(stream))
                 {
                     SupportMultipleContent = true,
                     DateParseHandling = DateParseHandling.None
@@ -115,9 +115,39 @@ namespace ConveyorService
             }
         }
 
+        /// <summary>
+        /// Hands the JSON reader what one read of the stream gives. A StreamReader asked for more
+        /// characters than it holds reads the stream again, and so holds a whole request back until
+        /// the next one arrives.
+        /// </summary>
+        private sealed class NetworkReader : TextReader
+        {
+            private readonly Stream _stream;
+            private readonly Decoder _decoder = Encoding.UTF8.GetDecoder();
+
+            public NetworkReader(Stream stream)
+            {
+                _stream = stream;
+            }
+
+            public override int Read(char[] buffer, int index, int count)
+            {
+                // UTF-8 gives no more characters than bytes, but for one byte that ends a pair.
+                var bytes = new byte[Math.Max(1, count - 1)];
+                int read, chars;
+                do
+                {
+                    read = _stream.Read(bytes, 0, bytes.Length);
+                    chars = _decoder.GetChars(bytes, 0, read, buffer, index);
+                }
+                while (read > 0 && chars == 0);
+                return chars;
+            }
+        }
+
         private static void Write(Stream stream, JObject message)
         {
-            byte[] bytes = Encoding.ASCII.GetBytes(message.ToString(Formatting.None));
+            byte[] bytes = Encoding.UTF8.GetBytes(message.ToString(Formatting.None));
             stream.Write(bytes, 0, bytes.Length);
         }
 

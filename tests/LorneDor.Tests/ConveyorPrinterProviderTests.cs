@@ -55,6 +55,9 @@ namespace LorneDor.Tests
         public async Task Hello()
         {
             Assert.Equal("Hello, ann", await Within(_provider.HelloAsync("ann")));
+            // Requests made together each get a new id, so each gets its own reply.
+            Task<string>[] hellos = Enumerable.Range(0, 5).Select(i => _provider.HelloAsync("user" + i)).ToArray();
+            Assert.Equal(Enumerable.Range(0, 5).Select(i => "Hello, user" + i), await Within(Task.WhenAll(hellos)));
         }
 
         [Fact]
@@ -194,7 +197,7 @@ namespace LorneDor.Tests
     }
 
     /// <summary>
-    /// The notifications that the stand-in has no reason to send, from a test peer.
+    /// The notifications and replies that the stand-in has no reason to send, from a test peer.
     /// </summary>
     public class ConveyorPrinterProviderNotificationTests : IClassFixture<PeerFixture>
     {
@@ -227,6 +230,16 @@ namespace LorneDor.Tests
             Assert.Equal("COM4", (await attached.Task.WaitAsync(JsonRpcClientTests.Timeout)).name);
             Assert.Equal("COM5", (await detached.Task.WaitAsync(JsonRpcClientTests.Timeout)).name);
             Assert.Equal(new byte[] { 1, 2, 3 }, (await frame.Task.WaitAsync(JsonRpcClientTests.Timeout)).data);
+        }
+
+        [Fact]
+        public async Task ANullPrinterListComesBackEmpty()
+        {
+            var provider = new ConveyorPrinterProvider(_f.Client, _f.Notifier);
+            Task<List<Printer>> printers = provider.GetPrintersAsync("p1");
+            _f.Peer.ReadRequest();
+            _f.Peer.Write("{\"jsonrpc\":\"2.0\",\"id\":\"p1\",\"result\":null}");
+            Assert.Empty(await printers.WaitAsync(JsonRpcClientTests.Timeout));
         }
     }
 }

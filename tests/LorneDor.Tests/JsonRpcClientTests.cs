@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using LorneDor.instrumentation.Logging;
@@ -62,6 +64,22 @@ namespace LorneDor.Tests
             Assert.Empty((JObject)request["params"]);
             _f.Peer.Write("{\"jsonrpc\":\"2.0\",\"id\":\"r2\",\"result\":[\"hello\",\"dir\"]}");
             Assert.Equal(new[] { "hello", "dir" }, JArray.Parse(await dir.WaitAsync(Timeout)).ToObject<string[]>());
+
+            // Commands sent together without ids get ids of their own, and each waiter leaves when answered.
+            int handlers = Handlers(_f.Client);
+            Task<string>[] replies = Enumerable.Range(0, 5).Select(i => _f.Client.SendCommandAsync("getjobs")).ToArray();
+            for (int i = 0; i < replies.Length; i++)
+            {
+                _f.Peer.Write("{\"jsonrpc\":\"2.0\",\"id\":\"" + (string)_f.Peer.ReadRequest()["id"] + "\",\"result\":\"" + i + "\"}");
+            }
+            Assert.Equal(new[] { "0", "1", "2", "3", "4" }, await Task.WhenAll(replies).WaitAsync(Timeout));
+            Assert.Equal(handlers, Handlers(_f.Client));
+        }
+
+        private static int Handlers(JsonRpcClient client)
+        {
+            var handlers = (Delegate)typeof(JsonRpcClient).GetField("ReceivedJsonMessageEvent", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(client);
+            return handlers.GetInvocationList().Length;
         }
 
         [Fact]
@@ -78,8 +96,10 @@ namespace LorneDor.Tests
         public async Task ANotificationArrivesUnderItsMethodName()
         {
             Assert.True(await _f.Client.Connect());
+            Task<string> bare = _f.Client.WaitForResponse("jobadded");
             Task<string> notification = _f.Client.WaitForResponse("port_attached");
-            _f.Peer.Write("{\"jsonrpc\":\"2.0\",\"method\":\"port_attached\",\"params\":{\"name\":\"COM3\"}}");
+            _f.Peer.Write("{\"jsonrpc\":\"2.0\",\"method\":\"jobadded\"}{\"jsonrpc\":\"2.0\",\"method\":\"port_attached\",\"params\":{\"name\":\"COM3\"}}");
+            Assert.Equal("", await bare.WaitAsync(Timeout));
             Assert.Equal("COM3", (string)JObject.Parse(await notification.WaitAsync(Timeout))["name"]);
         }
 
@@ -95,13 +115,37 @@ namespace LorneDor.Tests
             _f.Peer.Write("{\"jsonrpc\":\"2.0\",\"id\":\"m1\",\"result\":{\"a\":[1,");
             Thread.Sleep(200);
             _f.Peer.Write("2]}}");
-            _f.Peer.Write("{\"jsonrpc\":\"2.0\",\"id\":\"m2\",\"result\":\"b\"}{\"jsonrpc\":\"2.0\",\"id\":\"m3\",\"result\":\"c\"}");
+            _f.Peer.Write("{\"jsonrpc\":\"2.0\",\"id\":\"m2\",\"result\":\"b\\\"}[\"}{\"jsonrpc\":\"2.0\",\"id\":\"m3\",\"result\":\"c\"}");
             _f.Peer.Write("{not json}{\"jsonrpc\":\"2.0\",\"id\":\"m4\",\"result\":\"d\"}");
             await last.WaitAsync(Timeout);
             _f.Client.ReceivedJsonMessageEvent -= record;
 
-            Assert.Equal(new[] { "m1", "m2=b", "m3=c", "m4=d" }, seen.Select(s => s.StartsWith("m1=") ? "m1" : s));
+            Assert.Equal(new[] { "m1", "m2=b\"}[", "m3=c", "m4=d" }, seen.Select(s => s.StartsWith("m1=") ? "m1" : s));
             Assert.Equal(new[] { 1, 2 }, JObject.Parse(seen.First().Substring(3))["a"].ToObject<int[]>());
+        }
+
+        [Fact]
+        public async Task AfterTheServiceResetsTheConnectionTheNextSendConnectsAgain()
+        {
+            using (var peer = new TestPeer())
+            {
+                var connection = new NetworkConnection(_f.Notifier, "127.0.0.1", peer.Port);
+                var client = new JsonRpcClient(connection, _f.Notifier);
+                Assert.True(await client.SendJson(new JsonRpcMsg("dir", new Dictionary<string, object>(), "c1").ToString()));
+                peer.ReadRequest();
+                peer.Reset();
+                await client.SendJson(new JsonRpcMsg("dir", new Dictionary<string, object>(), "c2").ToString());
+                for (var waited = Stopwatch.StartNew(); connection.Connected; await Task.Delay(50))
+                {
+                    Assert.True(waited.Elapsed < Timeout, "the connection still counts as open");
+                }
+
+                Task<string> reply = client.SendJsonAsync(new JsonRpcMsg("dir", new Dictionary<string, object>(), "c3").ToString(), "c3");
+                Assert.Equal("c3", (string)peer.ReadRequest()["id"]);
+                peer.Write("{\"jsonrpc\":\"2.0\",\"id\":\"c3\",\"result\":\"again\"}");
+                Assert.Equal("again", await reply.WaitAsync(Timeout));
+                connection.Disconnect();
+            }
         }
 
         [Fact]

@@ -63,6 +63,17 @@ namespace LorneDor.Tests
             Stream.Write(bytes, 0, bytes.Length);
         }
 
+        /// <summary>
+        /// Drops the client with a reset, as a service that goes away does; the next read or write
+        /// accepts a new one.
+        /// </summary>
+        public void Reset()
+        {
+            _client.LingerState = new LingerOption(true, 0);
+            _client.Dispose();
+            _client = null;
+        }
+
         public void Dispose()
         {
             _client?.Dispose();
