@@ -131,16 +131,16 @@ namespace LorneDor.Tests
             {
                 var connection = new NetworkConnection(_f.Notifier, "127.0.0.1", peer.Port);
                 var client = new JsonRpcClient(connection, _f.Notifier);
-                Assert.True(await client.SendJson(new JsonRpcMsg("dir", new Dictionary<string, object>(), "c1").ToString()));
+                Assert.Equal("c1", await client.SendCommand("dir", "c1"));
                 peer.ReadRequest();
                 peer.Reset();
-                await client.SendJson(new JsonRpcMsg("dir", new Dictionary<string, object>(), "c2").ToString());
+                await client.SendCommand("dir", "c2");
                 for (var waited = Stopwatch.StartNew(); connection.Connected; await Task.Delay(50))
                 {
                     Assert.True(waited.Elapsed < Timeout, "the connection still counts as open");
                 }
 
-                Task<string> reply = client.SendJsonAsync(new JsonRpcMsg("dir", new Dictionary<string, object>(), "c3").ToString(), "c3");
+                Task<string> reply = client.SendCommandAsync("dir", "c3");
                 Assert.Equal("c3", (string)peer.ReadRequest()["id"]);
                 peer.Write("{\"jsonrpc\":\"2.0\",\"id\":\"c3\",\"result\":\"again\"}");
                 Assert.Equal("again", await reply.WaitAsync(Timeout));
