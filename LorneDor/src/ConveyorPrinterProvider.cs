@@ -417,7 +417,7 @@ namespace LorneDor
             }
         }
 
-        public async Task<string> GeDriverAsync(string driverName, string id = null)
+        public async Task<string> GetDriverAsync(string driverName, string id = null)
         {
             id = id ?? GetNewMessageId();
 

@@ -46,7 +46,7 @@ namespace LorneDor
         /// <summary>
         /// Returns a single driver by name, unlike GetDriversAsync which lists them all.
         /// </summary>
-        Task<string> GeDriverAsync(string driverName, string id = null);
+        Task<string> GetDriverAsync(string driverName, string id = null);
         Task<string> GetProfilesAsync(string driverName, string id = null);
         Task<string> GetProfileAsync(string driverName, string profileName, string id = null);
         Task<string> LoadToolHeadAsync(string machineName, int toolIndex, string id = null);

@@ -127,7 +127,7 @@ namespace LorneDor.Tests
         public async Task DriversAndProfiles()
         {
             Assert.Equal(new[] { "s3g", "birdwing" }, JArray.Parse(await Within(_provider.GetDriversAsync())).Select(d => (string)d));
-            Assert.Equal("birdwing", (string)JObject.Parse(await Within(_provider.GeDriverAsync("birdwing")))["name"]);
+            Assert.Equal("birdwing", (string)JObject.Parse(await Within(_provider.GetDriverAsync("birdwing")))["name"]);
             Assert.Equal(2, JArray.Parse(await Within(_provider.GetProfilesAsync("s3g"))).Count);
             Assert.Equal("Replicator2X", (string)JObject.Parse(await Within(_provider.GetProfileAsync("s3g", "Replicator2X")))["name"]);
         }
