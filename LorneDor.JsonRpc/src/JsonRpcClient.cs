@@ -156,7 +156,7 @@ namespace LorneDor.JsonRpc
 				string jsonparams = obj["params"]?.ToString() ?? "";
 				// For notifications the method name is used as the MessageId, so a waiter keyed on
 				// a method name receives its params.
-				ReceivedJsonMessageEvent (this, new ReceivedJsonMessageEventArgs { Message = jsonparams.ToString(), MessageId = notification });
+				ReceivedJsonMessageEvent (this, new ReceivedJsonMessageEventArgs { Message = jsonparams, MessageId = notification });
 			}
 		}
 

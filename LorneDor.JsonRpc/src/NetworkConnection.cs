@@ -92,7 +92,7 @@ namespace LorneDor.JsonRpc
             // Set before the task starts, so a loop that ends quickly leaves it false.
             _connected = true;
             //start the task listener
-            var t = Task.Factory.StartNew(() =>
+            Task.Factory.StartNew(() =>
             {
                 // The finally closes the connection also when a read or write throws, so the
                 // next send connects again.

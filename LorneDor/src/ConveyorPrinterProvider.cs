@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Threading.Tasks;
 
 namespace LorneDor
@@ -182,10 +181,9 @@ namespace LorneDor
             {
                 string res = await _client.SendCommandAsync("getports", id);
 
-                string portsOut = res as string;
                 // With _jsonSettings, bad elements are skipped rather than failing the whole list;
                 // an empty or "null" reply can still give null.
-                ports = JsonConvert.DeserializeObject<List<Port>>(portsOut, _jsonSettings);
+                ports = JsonConvert.DeserializeObject<List<Port>>(res, _jsonSettings);
             }
             catch (ServiceUnavailableException e)
             {
@@ -223,9 +221,8 @@ namespace LorneDor
             {
                 var printersResponse = await _client.SendCommandAsync("getprinters", id);
 
-                var printersOut = printersResponse as string;
                 // An empty or "null" reply gives no list, and then the empty one stays.
-                printers = JsonConvert.DeserializeObject<List<Printer>>(printersOut, _jsonSettings) ?? printers;
+                printers = JsonConvert.DeserializeObject<List<Printer>>(printersResponse, _jsonSettings) ?? printers;
             }
             catch (ServiceUnavailableException e)
             {
@@ -409,7 +406,7 @@ namespace LorneDor
             {
                 string res =  await _client.SendJsonAsync ( message.ToString (), id );
 
-                return res; ;
+                return res;
             }
             catch (Exception)
             {
@@ -533,12 +530,9 @@ namespace LorneDor
                 // Exceptions propagate unchanged; there is no notifier fallback here.
                 var resResult = await _client.SendJsonAsync (message.ToString (), id);
 
-                var resOut = resResult as string;
                 // A reply that cannot be converted yields a Printer with default members or null
                 // rather than an exception.
-                var connectedPrinter = JsonConvert.DeserializeObject<Printer>(resOut, _jsonSettings);
-
-                return connectedPrinter;
+                return JsonConvert.DeserializeObject<Printer>(resResult, _jsonSettings);
             }
             catch (Exception)
             {
@@ -590,13 +584,10 @@ namespace LorneDor
             {
                 var resResult = await _client.SendJsonAsync ( message.ToString (), id );
               
-                var resOut = resResult as string;
                 bool isTrue = false;
                 // Any reply that is not "true" or "false" (case-insensitive, surrounding
                 // whitespace allowed) counts as false, e.g. "yes" or null gives false.
-                var boolResult = Boolean.TryParse(resOut, out isTrue) ? isTrue : false;
-
-                return boolResult;
+                return Boolean.TryParse(resResult, out isTrue) ? isTrue : false;
             }
             catch (Exception)
             {

@@ -39,7 +39,7 @@ namespace MelsaNex
             {
                 // Zero, negative or missing progress gives an empty string, so nothing shows
                 // before printing starts.
-                if (percent > 0 && percent.HasValue)
+                if (percent > 0)
                 {
                     output = String.Format(tn_Format, percent);
                 }

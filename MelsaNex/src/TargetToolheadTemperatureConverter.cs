@@ -35,8 +35,7 @@ namespace MelsaNex
                 output = (int)value;
             }
                         
-            // The cast selects the params object[] overload explicitly.
-            return string.Format(tn_Format, (object)output);
+            return string.Format(tn_Format, output);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -52,8 +52,7 @@ namespace MelsaNex {
 
 			// Sorts newest first, then takes the first entry for the product, giving that
 			// product's highest version.
-			var mostRecentFirstOrDefault = _firmwareVersions.OrderByDescending(x => x.manifest.Version).FirstOrDefault(x => x.manifest.product == product);
-			return mostRecentFirstOrDefault;
+			return _firmwareVersions.OrderByDescending(x => x.manifest.Version).FirstOrDefault(x => x.manifest.product == product);
 		}
 	}
 }
