@@ -59,11 +59,11 @@ namespace LorneDor.JsonRpc
 		/// several receives is held in _message until its braces balance. Braces inside string
 		/// values are not counted.
 		/// </summary>
-		private void DigestJson(string Json)
+		private void DigestJson(string json)
 		{
 			lock (Lock)
 			{
-				foreach(char currentChar in Json)
+				foreach(char currentChar in json)
 				{
 					// Inside a string only an unescaped quote matters: it ends the string.
 					if(_inString)
@@ -104,7 +104,7 @@ namespace LorneDor.JsonRpc
 			}
 		}
 
-		private void ProcessJsonRpcMessage(string Json)
+		private void ProcessJsonRpcMessage(string json)
 		{
 			JObject obj;
 
@@ -113,7 +113,7 @@ namespace LorneDor.JsonRpc
 			{
 				// A bracketed array or malformed text fails here and is logged and dropped;
 				// buffering continues with the next message.
-				obj = JObject.Parse(Json);
+				obj = JObject.Parse(json);
 			}
 			catch (Exception ex)
 			{

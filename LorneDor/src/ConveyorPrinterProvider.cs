@@ -70,10 +70,10 @@ namespace LorneDor
             if (args.MessageId.Contains("camera"))
             {
                 Error error = JsonConvert.DeserializeObject<Error>(args.Message);
-                CameraFrame cF = JsonConvert.DeserializeObject<CameraFrame>(args.Message);
+                CameraFrame frame = JsonConvert.DeserializeObject<CameraFrame>(args.Message);
                 // Raised synchronously on whatever thread the client delivers messages on;
                 // subscribers that touch UI must marshal themselves.
-                CameraFrameReceivedEvent(this, cF);
+                CameraFrameReceivedEvent(this, frame);
             }
 
             if (args.MessageId == "error_notification")

@@ -46,13 +46,13 @@ namespace MelsaNex {
 			if (byteArray == null || byteArray.Length < width * height * 2){
 				return null;
 			}
-			int Xpos = 0;
-			int Ypos = 0;
+			int inputPos = 0;
+			int outputPos = 0;
 			// Pinned so the GC cannot move the array while it is read through a raw pointer.
 			var pinnedArray = GCHandle.Alloc(byteArray, GCHandleType.Pinned);
 			IntPtr pointer = pinnedArray.AddrOfPinnedObject();
 
-			// Output rows are assumed to be exactly 320*3 = 960 bytes, so Ypos advances without
+			// Output rows are assumed to be exactly 320*3 = 960 bytes, so outputPos advances without
 			// per-row padding.
 			var outputBitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
 			Rectangle area = new Rectangle(0, 0, width, height);
@@ -63,11 +63,11 @@ namespace MelsaNex {
 					// YUYV pairs to RGB points conversion
 					byte* pointerAsBytes = (byte*)pointer.ToPointer();
 					
-					var y0 = pointerAsBytes[Xpos + 0];
-					var u = pointerAsBytes[1 + Xpos];
-					var y1 = pointerAsBytes[2 + Xpos];
-					var v = pointerAsBytes[3 + Xpos];
-					Xpos += 4;
+					var y0 = pointerAsBytes[inputPos + 0];
+					var u = pointerAsBytes[1 + inputPos];
+					var y1 = pointerAsBytes[2 + inputPos];
+					var v = pointerAsBytes[3 + inputPos];
+					inputPos += 4;
 
 					// Fixed-point coefficients scaled by 2^16; the constant offsets fold in the
 					// 128 chroma bias. Which byte feeds which channel matches the shown code, not
@@ -82,13 +82,13 @@ namespace MelsaNex {
 					
 					byte* outputAsBytes = (byte*)outptr.ToPointer();
 					// Pixels are written in R,G,B order to a 24bpp buffer.
-					outputAsBytes[Ypos + 0] = clamp(r0);
-					outputAsBytes[Ypos + 1] = clamp(g0);
-					outputAsBytes[Ypos + 2] = clamp(b0);
-					outputAsBytes[Ypos + 3] = clamp(r1);
-					outputAsBytes[Ypos + 4] = clamp(g1);
-					outputAsBytes[Ypos + 5] = clamp(b1);
-					Ypos += 6;
+					outputAsBytes[outputPos + 0] = clamp(r0);
+					outputAsBytes[outputPos + 1] = clamp(g0);
+					outputAsBytes[outputPos + 2] = clamp(b0);
+					outputAsBytes[outputPos + 3] = clamp(r1);
+					outputAsBytes[outputPos + 4] = clamp(g1);
+					outputAsBytes[outputPos + 5] = clamp(b1);
+					outputPos += 6;
 				}
 			}
 

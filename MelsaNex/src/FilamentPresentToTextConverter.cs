@@ -14,10 +14,8 @@ namespace MelsaNex
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // The names look swapped but the mapping is right: false yields "Not Present", true
-            // yields "Present".
-            var tn_False = "Present";
-            var tn_True = "Not Present";
+            var tn_Present = "Present";
+            var tn_NotPresent = "Not Present";
             bool active = false;
             Printer printer = value as Printer;
             Extruder toolhead = value as Extruder;
@@ -40,10 +38,10 @@ namespace MelsaNex
             // Null or unrecognised input leaves active false, so it shows "Not Present".
             if (!active)
             {
-                return tn_True;
+                return tn_NotPresent;
             }
 
-            return tn_False;
+            return tn_Present;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

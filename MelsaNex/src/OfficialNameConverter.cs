@@ -15,7 +15,7 @@ namespace MelsaNex
             var tn_Withdesktop = "Replicator";
             var tn_Mini = "Replicator Mini";
             var tn_Z18 = "Replicator Z18";
-            var tn_Unkonwn = "Unknown";
+            var tn_Unknown = "Unknown";
 
             Printer printer = value as Printer;
             PrinterType type = PrinterType.PrinterUnknown;
@@ -50,7 +50,7 @@ namespace MelsaNex
             }
 
             // Any type not listed here, including PrinterUnknown, shows "Unknown".
-            return tn_Unkonwn;
+            return tn_Unknown;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
