@@ -72,13 +72,13 @@ namespace MelsaNex {
 					// Fixed-point coefficients scaled by 2^16; the constant offsets fold in the
 					// 128 chroma bias. Which byte feeds which channel matches the shown code, not
 					// the names.
-					var r0 = (float)(y0 + (91881 * u >> 16) - 179);
-					var g0 = (float)(y0 - ((22544 * v + 46793 * u) >> 16) + 135);
-					var b0 = (float)(y0 + (116129 * v >> 16) - 226);
+					var r0 = y0 + (91881 * u >> 16) - 179;
+					var g0 = y0 - ((22544 * v + 46793 * u) >> 16) + 135;
+					var b0 = y0 + (116129 * v >> 16) - 226;
 
-					var r1 = (float)(y1 + (91881 * u >> 16) - 179);
-					var g1 = (float)(y1 - ((22544 * v + 46793 * u) >> 16) + 135);
-					var b1 = (float)(y1 + (116129 * v >> 16) - 226);
+					var r1 = y1 + (91881 * u >> 16) - 179;
+					var g1 = y1 - ((22544 * v + 46793 * u) >> 16) + 135;
+					var b1 = y1 + (116129 * v >> 16) - 226;
 					
 					byte* outputAsBytes = (byte*)outptr.ToPointer();
 					// Pixels are written in R,G,B order to a 24bpp buffer.
